@@ -1,0 +1,245 @@
+/*
+ * Base composite control that draws a field caption as a label, a hyperlink or a postback link
+ * button, plus a required-field validator. CreateChildControls builds the four children. Most
+ * property setters call EnsureChildControls first so the children exist, then push their values
+ * into them. MarcarVisivelLabels picks which caption child is visible from ShowCaption,
+ * CaptionAsLink and NavigateUrl; the setters call it, and it runs again when attributes render.
+ * The validator starts disabled until Obrigatorio turns it on, and its message is rebuilt from
+ * MensagemObrigatoria and the caption.
+ */
+using System;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.ComponentModel;
+using System.Drawing.Design;
+using System.Web;
+using System.Security.Permissions;
+
+namespace IXTEREN.Navigation {
+    public class JDCompositeControl : CompositeControl {
+        /// <summary>
+        /// These four children are null until CreateChildControls runs.
+        /// </summary>
+        internal RequiredFieldValidator rq;
+        internal LinkButton lbb;
+        internal Label lb;
+        internal HyperLink lk;
+
+        private bool showcaption = true;
+        private bool obrigatorio;
+        private string mensagemobrigatoria;
+        /// <summary>
+        /// Starts as "" rather than null, because MarcarVisivelLabels compares it with "".
+        /// </summary>
+        private string navigateurl = "";
+        private bool captionaslink;
+
+        [DefaultValue(false)]
+        [Description("Indica se o preenchimento do campo será obrigatório")]
+        public bool Obrigatorio {
+            get { return obrigatorio; }
+            set {
+                EnsureChildControls();
+                obrigatorio = value;
+                // Enables the validator only while the field is required.
+                rq.Enabled = Obrigatorio;
+            }
+        }
+
+        [DefaultValue("")]
+        [Description("Mensagem informando sobre a obrigatoriedade de um campo")]
+        public string MensagemObrigatoria {
+            get { return mensagemobrigatoria; }
+            set {
+                EnsureChildControls();
+                mensagemobrigatoria = value;
+                // The message is a format string whose {0} is the caption. Example: "Informe {0}"
+                // with caption Nome gives "Informe Nome".
+                OnCaptionChanger(Caption);
+            }
+        }
+
+        #region Visual
+        [Description("Descrição do campo que vai aparecer como título superior do campo.")]
+
+        [DefaultValue("")]
+        public string Caption {
+            get {
+                // Reads the label directly, so the children must already exist.
+                return lb.Text;
+            }
+            set {
+                EnsureChildControls();
+                // All three caption children get the same text, so whichever one is visible shows
+                // it.
+                lbb.Text = value;
+                lk.Text = value;
+                lb.Text = value;
+                OnCaptionChanger(value);
+            }
+        }
+
+        public HyperLink HyperLnk {
+            // Calls EnsureChildControls so callers always receive a built child.
+            get { EnsureChildControls(); return lk; }
+        }
+
+        public LinkButton LinkBB {
+            get { EnsureChildControls(); return lbb; }
+        }
+
+        [DefaultValue(true)]
+        public bool ShowCaption {
+            get { return showcaption; }
+            set {
+                EnsureChildControls();
+                showcaption = value;
+                MarcarVisivelLabels();
+            }
+        }
+
+        [Category("Link")]
+        [DefaultValue(false)]
+        public bool CaptionAsLink {
+            get { return captionaslink; }
+            set {
+                EnsureChildControls();
+                captionaslink = value;
+                MarcarVisivelLabels();
+            }
+        }
+
+        [Category("Link")]
+        [UrlProperty()]
+        [Editor("System.Web.UI.Design.UrlEditor, System.Design, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a", typeof(UITypeEditor))]
+        [DefaultValue("")]
+        [Bindable(true)]
+        [Description("Indica que o caption será substituido por um link")]
+        public string NavigateUrl {
+            get { return navigateurl; }
+            set {
+                EnsureChildControls();
+                navigateurl = value;
+                lk.NavigateUrl = navigateurl;
+                MarcarVisivelLabels();
+            }
+        }
+
+        [Category("Link")]
+        [DefaultValue("")]
+        [TypeConverter(typeof(TargetConverter))]
+        public string Target {
+            get {
+                // Like Caption, the getter reads the child without ensuring it exists.
+                return lk.Target;
+            }
+            set {
+                EnsureChildControls();
+                lk.Target = value;
+            }
+        }
+
+        internal void MarcarVisivelLabels() {
+            // Result: with ShowCaption off nothing shows; not a link shows the label; a link with
+            // a URL shows the hyperlink; a link without a URL shows the link button.
+            lb.Visible = showcaption && !captionaslink;
+            lk.Visible = showcaption && captionaslink && navigateurl != "";
+            lbb.Visible = showcaption && captionaslink && navigateurl == "";
+        }
+
+        [Description("Habilita a validação do componente via JavaScript")]
+        [DefaultValue(true)]
+        public virtual bool HabilitarValidacaoCliente {
+            // Reads the validator directly, so the children must already exist.
+            get { return rq.EnableClientScript; }
+            set {
+                EnsureChildControls();
+                rq.EnableClientScript = value;
+            }
+        }
+        #endregion
+
+        #region Eventos
+
+
+        /// <summary>
+        /// Static key under which BtnLink handlers are stored in the Events list.
+        /// </summary>
+        private static readonly object EventLinkBnt = new object();
+
+        [Category("Action")]
+        public event EventHandler BtnLink {
+            add { Events.AddHandler(EventLinkBnt, value); }
+            remove { Events.RemoveHandler(EventLinkBnt, value); }
+        }
+        #endregion
+        #region Métodos Virtuais
+
+        protected virtual void OnCaptionChanger(string caption) {
+            // A null message gives a default text naming the field. An empty string is not null,
+            // so it formats to an empty message.
+            if (mensagemobrigatoria == null)
+                rq.ErrorMessage = String.Format("Campo {0} é obrigatório", caption);
+            else
+                rq.ErrorMessage = String.Format(mensagemobrigatoria, caption);
+        }
+
+
+        protected virtual void OnBtnLink(EventArgs e) {
+            var handler = (EventHandler)Events[EventLinkBnt];
+            // Returns when no handler is attached to BtnLink.
+            if (handler == null) return;
+            handler(this, e);
+        }
+        #endregion
+
+        #region Eventos de intercepção
+        /// <summary>
+        /// Wired to the link button's Click in CreateChildControls; it raises BtnLink with
+        /// EventArgs.Empty.
+        /// </summary>
+        protected virtual void OnBtnLink_Click(object sender, EventArgs e) {
+            OnBtnLink(EventArgs.Empty);
+        }
+        #endregion
+
+        #region Propriedades Permanentes da classe
+        protected override void AddAttributesToRender(HtmlTextWriter writer) {
+            // Recomputes visibility just before rendering, so changes made through any route take
+            // effect.
+            MarcarVisivelLabels();
+            base.AddAttributesToRender(writer);
+        }
+
+        protected override void CreateChildControls() {
+            // Clearing first keeps a rebuild from adding duplicate children.
+            Controls.Clear();
+
+            lk = new HyperLink();
+            lk.ID = "L_HY";
+            Controls.Add(lk);
+
+            lbb = new LinkButton();
+            lbb.ID = "L_BB";
+            lbb.Click += OnBtnLink_Click;
+            Controls.Add(lbb);
+
+            lb = new Label();
+            lb.ID = "L";
+            // Caption reads this new label, so the label starts with empty text.
+            lb.Text = Caption;
+            Controls.Add(lb);
+
+            rq = new RequiredFieldValidator();
+            rq.Text = "*";
+            rq.SetFocusOnError = true;
+            // Targets a sibling control with ID CAMPO, which this class does not create.
+            rq.ControlToValidate = "CAMPO";
+            rq.ID = "R";
+            // Starts disabled; only the Obrigatorio setter enables it.
+            rq.Enabled = false;
+            Controls.Add(rq);
+        }
+        #endregion
+    }
+}
