@@ -240,13 +240,13 @@ public static class JDNavegWeb
         }
 
         _logger.Trace("Token gerado com sucesso para o usuário {Usuario} - {Ip}", pUsuario,
-            Util.WebUtil.IpCliente);
+            WebUtil.IpCliente);
         return HttpUtility.UrlEncode(token.TokenBase64);
     }
 
     private static string ConfiguracaoApp(string pTag)
     {
-        return Util.ConfigurationHelper.GetConfigValue(pTag, "LANLALOR");
+        return TELVOVIO.WEB.ConfigurationHelper.GetConfigValue(pTag, "LANLALOR");
     }
 
     
