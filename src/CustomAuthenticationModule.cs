@@ -18,6 +18,8 @@ namespace IXTEREN.Navigation {
 
         public void Init(HttpApplication httpapp) {
             this.app = httpapp;
+            httpapp.AuthenticateRequest += OnAuthenticate;
+            httpapp.PreSendRequestHeaders += OnPreSendRequestHeaders;
         }
         #endregion
         HttpApplication app;
@@ -105,6 +107,7 @@ namespace IXTEREN.Navigation {
             var authCookie = request.Cookies[authCookieName];
             if (authCookie == null) return;
             JDCustomIdentity identity = JDCustomAuthentication.Decrypt(authCookie.Value);
+            if (identity == null) return;
             
             //## obter novo tempo timeout
             if (!string.IsNullOrEmpty(timeoutCookie)) {

@@ -27,12 +27,14 @@ namespace IXTEREN.Navigation
         }
 
         /// <summary>
-        /// Vence o cookie de autenticação no navegador
+        /// Vence o cookie de autenticação no navegador e o tira do pedido em curso, para que a
+        /// renovação dos módulos não o devolva
         /// </summary>
         public static void CookieExpires()
         {
             HttpContext.Current.Response.Cookies.Add(
                 new HttpCookie(CookieName, string.Empty) { HttpOnly = true, Expires = DateTime.Now.AddDays(-1) });
+            HttpContext.Current.Request.Cookies.Remove(CookieName);
         }
 
         public static HttpCookie GetAutCookie()

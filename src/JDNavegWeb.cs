@@ -575,6 +575,11 @@ public static class JDNavegWeb
 
     public static void GravaAuditoria(string pTiposDeMensagensLog, string pTiposDeAcoesLog, string pMensagem, string pUrlPage, string pRotina, string pVersao, string pUsuario, string pSession, string pIP, string pPortaRemota)
     {
+        var pagina = HttpContext.Current?.Handler;
+        _logger.Info(
+            "Auditoria: TipoMensagem={TipoMensagem} TipoAcao={TipoAcao} Mensagem={Mensagem} Url={Url} Rotina={Rotina} NomeTecnicoRotina={NomeTecnicoRotina} DescricaoRotina={DescricaoRotina} Versao={Versao} Usuario={Usuario} Sessao={Sessao} IP={IP} PortaRemota={PortaRemota}",
+            pTiposDeMensagensLog, pTiposDeAcoesLog, pMensagem, pUrlPage, pRotina, NomeRotinaInterface(pagina),
+            DescricaoRotinaInterface(pagina), pVersao, pUsuario, pSession, pIP, pPortaRemota);
     }
 
     public static void Redirecionar(string pUrl)

@@ -14,6 +14,8 @@ namespace IXTEREN.Navigation {
         HttpApplication app;
         public void Init(HttpApplication context) {
             app = context;
+            context.AuthenticateRequest += OnAuthenticate;
+            context.PreSendRequestHeaders += OnPreSendRequestHeaders;
         }
 
         void OnAuthenticate(object sender, EventArgs e) {
@@ -89,6 +91,7 @@ namespace IXTEREN.Navigation {
             var authCookie = request.Cookies[authCookieName];
             if(authCookie == null) return;
             JDCustomIdentity identity = JDCustomAuthentication.Decrypt(authCookie.Value);
+            if(identity == null) return;
 
             //## obter novo tempo timeout
             if(!string.IsNullOrEmpty(timeoutCookie)) {

@@ -13,6 +13,19 @@ namespace IXTEREN.Navigation {
             return true;
         }
 
+        public override bool IsAccessibleToUser(HttpContext context, SiteMapNode node) {
+            if (!SecurityTrimmingEnabled || node.Roles == null || node.Roles.Count == 0)
+                return true;
+
+            foreach (string role in node.Roles) {
+                string sistema, rotina, acao;
+                QuebraRoler(role, out sistema, out rotina, out acao);
+                if (PossuiAcessoRotina(sistema, rotina, acao))
+                    return true;
+            }
+            return false;
+        }
+
         private void QuebraRoler(string pKey, out string pSistema, out string pRotina, out string pAcao) {
             pSistema = String.Empty;
             pRotina = String.Empty;
