@@ -378,6 +378,7 @@ namespace IXTEREN.Navigation
 			writer.RenderBeginTag(HtmlTextWriterTag.Td);
             writer.AddAttribute(HtmlTextWriterAttribute.Onclick, moverParaDestino);
 			writer.AddAttribute(HtmlTextWriterAttribute.Style, "width: 50px");
+			writer.AddAttribute(HtmlTextWriterAttribute.Type, "button");
 			writer.RenderBeginTag(HtmlTextWriterTag.Button);
 			writer.Write(">");
 			writer.RenderEndTag();
@@ -417,6 +418,7 @@ namespace IXTEREN.Navigation
 			writer.RenderBeginTag(HtmlTextWriterTag.Td);
 			writer.AddAttribute(HtmlTextWriterAttribute.Onclick, moverParaOrigem);
 			writer.AddAttribute(HtmlTextWriterAttribute.Style, "width: 50px");
+			writer.AddAttribute(HtmlTextWriterAttribute.Type, "button");
 			writer.RenderBeginTag(HtmlTextWriterTag.Button);
 			writer.Write("<");
 			writer.RenderEndTag();
@@ -428,6 +430,7 @@ namespace IXTEREN.Navigation
             {
                 writer.AddAttribute(HtmlTextWriterAttribute.Onclick, subirItem);
                 writer.AddAttribute(HtmlTextWriterAttribute.Style, "width: 50px");
+                writer.AddAttribute(HtmlTextWriterAttribute.Type, "button");
                 writer.RenderBeginTag(HtmlTextWriterTag.Button);
                 writer.Write("Subir");
                 writer.RenderEndTag();
@@ -450,6 +453,7 @@ namespace IXTEREN.Navigation
 			writer.RenderBeginTag(HtmlTextWriterTag.Td);
 			writer.AddAttribute(HtmlTextWriterAttribute.Onclick, moverTodosParaDestino);
 			writer.AddAttribute(HtmlTextWriterAttribute.Style, "width: 50px");
+			writer.AddAttribute(HtmlTextWriterAttribute.Type, "button");
 			writer.RenderBeginTag(HtmlTextWriterTag.Button);
 			writer.Write(">>");
 			writer.RenderEndTag();
@@ -460,6 +464,7 @@ namespace IXTEREN.Navigation
             {
                 writer.AddAttribute(HtmlTextWriterAttribute.Onclick, descerItem);
                 writer.AddAttribute(HtmlTextWriterAttribute.Style, "width: 50px");
+                writer.AddAttribute(HtmlTextWriterAttribute.Type, "button");
                 writer.RenderBeginTag(HtmlTextWriterTag.Button);
                 writer.Write("Descer");
                 writer.RenderEndTag();
@@ -478,6 +483,7 @@ namespace IXTEREN.Navigation
 			writer.RenderBeginTag(HtmlTextWriterTag.Td);
 			writer.AddAttribute(HtmlTextWriterAttribute.Onclick, moverTodosParaOrigem);
 			writer.AddAttribute(HtmlTextWriterAttribute.Style, "width: 50px");
+			writer.AddAttribute(HtmlTextWriterAttribute.Type, "button");
 			writer.RenderBeginTag(HtmlTextWriterTag.Button);
             writer.Write("<<");
 			writer.RenderEndTag();

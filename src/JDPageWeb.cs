@@ -323,7 +323,7 @@ namespace IXTEREN.Navigation
       }
       catch (JDErro e)
       {
-        MsgAlerta(e.Message);
+        MsgAlerta(e);
       }
     }
 

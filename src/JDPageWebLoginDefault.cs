@@ -52,7 +52,7 @@ namespace IXTEREN.Navigation
                     ValidaEntrada(auxLayout.Usuario);
                 }
             }
-            catch (Exception _ex)
+            catch (Exception _ex) when (!(_ex is System.Threading.ThreadAbortException))
             {
                 _logger.Error(_ex, "Token inválido - {Message}", _ex.Message);
 

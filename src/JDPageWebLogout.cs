@@ -48,7 +48,7 @@ namespace IXTEREN.Navigation
                 _logger.Trace("Redirecionando para o menu externo: {UrlMenu}", auxUrl);
                 JDNavegWeb.AbrirTela(JDNavegWeb.UrlAppMenuComToken, false);
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is System.Threading.ThreadAbortException))
             {
                 _logger.Error(ex, "Erro ao redirecionar para o menu externo. Redirecionando para a tela de login interna. - {Message}", ex.Message);
                 JDNavegWeb.AbrirTela(JDNavegWeb.UrlLogin, false);

@@ -36,10 +36,14 @@ namespace IXTEREN.Token
         }
 
         /// <summary>
-        /// Lê o token para pLayout; gera exceção para um token ilegível ou, com pValidarExpiracao, vencido
+        /// Lê o token para pLayout; falso sem token ou sem usuário; gera exceção para um token
+        /// ilegível ou, com pValidarExpiracao, vencido
         /// </summary>
         public static bool ValidarToken(string pToken, ref LayoutToken pLayout, bool pValidarExpiracao)
         {
+            if (string.IsNullOrEmpty(pToken))
+                return false;
+
             string conteudo = new Crip3DESJD().Descriptografar(pToken);
             int separador = conteudo.IndexOf('|');
 
