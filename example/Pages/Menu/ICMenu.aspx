@@ -6,6 +6,7 @@
     protected void Page_Load(object sender, EventArgs e)
     {
         LblUsuario.Text = WebUtil.RetornarLoginUsuario(this);
+        LblEstacao.Text = WebUtil.IpCliente + " - " + WebUtil.RetornarNomeEstacao(WebUtil.IpCliente);
         bool segundaTela = Request.QueryString["tela"] == "segunda";
         PnlMenu.Visible = !segundaTela;
         BtnVoltar.Visible = segundaTela;
@@ -67,6 +68,7 @@
 </script>
 <asp:Content ContentPlaceHolderID="Conteudo" runat="server">
     <p>Usuário: <asp:Label ID="LblUsuario" runat="server" /></p>
+    <p>Estação: <asp:Label ID="LblEstacao" runat="server" /></p>
     <asp:Panel ID="PnlMenu" runat="server">
         <jd:TextBox ID="Data" runat="server" Caption="Data" Tipo="Data" Obrigatorio="true" ValidationGroup="Tela" />
         <jd:TextBox ID="Valor" runat="server" Caption="Valor" Tipo="Float" ValidationGroup="Tela" HabilitarValidacaoCliente="false" />
