@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Specialized;
 using System.Configuration;
 using System.Reflection;
@@ -6,22 +7,25 @@ using System.Web;
 namespace IXTEREN.Navigation.Tests
 {
     /// <summary>
-    /// Once Mono's System.Web is loaded, appSettings come from its web configuration rather than
-    /// the test assembly's config file, so the tests put the example site's settings there.
+    /// Outside a host, Mono's System.Web reads appSettings from its own web configuration (one for
+    /// each request path) and builds cookies only with an application folder; the tests give it the
+    /// test folder and write the example site's settings into the appSettings in force.
     /// </summary>
     internal static class Configuracao
     {
         static Configuracao()
         {
+            AppDomain.CurrentDomain.SetData(".appPath", AppContext.BaseDirectory);
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
             HttpUtility.HtmlDecode(string.Empty);
-            var appSettings = ConfigurationManager.AppSettings;
-            typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(appSettings, false);
-            appSettings["3DESKEY"] = "chave-do-site-de-exemplo";
-            appSettings["UrlMenu"] = "http://menu.appsettings/";
         }
 
         public static void Carregar()
         {
+            var appSettings = ConfigurationManager.AppSettings;
+            typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(appSettings, false);
+            appSettings["3DESKEY"] = "chave-do-site-de-exemplo";
+            appSettings["UrlMenu"] = "http://menu.appsettings/";
         }
     }
 }
