@@ -19,10 +19,14 @@ namespace IXTEREN.Navigation.Tests
             try
             {
                 Assert.Equal("http://menu.ambiente/", ConfigurationHelper.GetConfigValue("UrlMenu", "LANLALOR"));
+                Assert.Equal("http://menu.ambiente/", ConfigurationHelper.GetConfigValue("UrlMenu", "CLIENTE"));
+                Environment.SetEnvironmentVariable("LANLALOR_CLIENTE__UrlMenu", "http://menu.cliente/");
+                Assert.Equal("http://menu.cliente/", ConfigurationHelper.GetConfigValue("UrlMenu", "CLIENTE"));
             }
             finally
             {
                 Environment.SetEnvironmentVariable("LANLALOR__UrlMenu", null);
+                Environment.SetEnvironmentVariable("LANLALOR_CLIENTE__UrlMenu", null);
             }
         }
     }

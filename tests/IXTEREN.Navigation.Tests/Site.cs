@@ -109,8 +109,6 @@ namespace IXTEREN.Navigation.Tests
     /// </summary>
     public class Navegador
     {
-        public const string Chrome = "Mozilla/5.0 (X11; Linux x86_64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/120.0 Safari/537.36";
-
         private readonly HttpClient cliente = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false, UseCookies = false });
         private readonly string baseUrl;
 
@@ -122,6 +120,15 @@ namespace IXTEREN.Navigation.Tests
         public Navegador(string pBaseUrl)
         {
             baseUrl = pBaseUrl;
+        }
+
+        /// <summary>
+        /// Passes for a browser that ASP.NET serves client script to
+        /// </summary>
+        public Navegador ComoChrome()
+        {
+            cliente.DefaultRequestHeaders.TryAddWithoutValidation("User-Agent", "Mozilla/5.0 (X11; Linux x86_64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/120.0 Safari/537.36");
+            return this;
         }
 
         public Navegador Abrir(string pUrl, params string[] pCabecalhos)
