@@ -300,7 +300,7 @@ namespace IXTEREN.Navigation
                     return null;
                 return Convert.ToDateTime(pValor);
             }
-            else if (pTipo == typeof(float))
+            else if (pTipo == typeof(float) || pTipo == typeof(double))
             {
                 if (pValor == "")
                     return null;

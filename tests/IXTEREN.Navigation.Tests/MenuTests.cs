@@ -46,6 +46,9 @@ namespace IXTEREN.Navigation.Tests
             Assert.Equal("Data=05/03/2024 00:00:00; Valor=12,5; Situacao=2; QuantidadeINI=3; QuantidadeFIM=9; Destino=3; Destino=2; ", Lido(nav));
             Assert.Equal(new[] { "1 - Cadastro" }, Opcoes(nav, "LsOrigem"));
             Assert.Equal(new[] { "3 - Relatório", "2 - Consulta" }, Opcoes(nav, "lsDestino"));
+
+            nav.PostBack(Campos + "BtnConfirmar", Campos + "Data$CAMPO=05/03/2024", Campos + "Valor$CAMPO=");
+            Assert.Contains("Valor=;", Lido(nav));
         }
 
         [Theory]
