@@ -8,8 +8,10 @@ function JDAlert(mensagem) {
 var jdPostBackEmCurso = false;
 
 function FazPostBack(controle, postBack, causaValidacao, grupo) {
-    if (causaValidacao && typeof Page_ClientValidate === 'function' && !Page_ClientValidate(grupo === null ? '' : grupo))
+    if (causaValidacao && typeof Page_ClientValidate === 'function' && !Page_ClientValidate(grupo === null ? '' : grupo)) {
+        ValidatorOnSubmit();
         return false;
+    }
     if (jdPostBackEmCurso)
         return false;
     jdPostBackEmCurso = true;
