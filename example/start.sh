@@ -29,6 +29,7 @@ http {
         listen 127.0.0.1:$porta;
         root $site;
         location /.run/ { deny all; }
+        location = /favicon.ico { try_files \$uri =404; }
         location / {
             include /etc/nginx/fastcgi_params;
             fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
