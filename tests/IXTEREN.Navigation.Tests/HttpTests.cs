@@ -35,6 +35,7 @@ namespace IXTEREN.Navigation.Tests
                 string recebido = contexto.Request.HttpMethod + " " + contexto.Request.Headers["X-Api-Key"] + " " + contexto.Request.ContentType + " " +
                                   new StreamReader(contexto.Request.InputStream).ReadToEnd();
                 byte[] resposta = System.Text.Encoding.ASCII.GetBytes("  resposta  \n");
+                contexto.Response.KeepAlive = false; // else Mono's Stop answers again on the kept connection
                 contexto.Response.ContentLength64 = resposta.Length;
                 contexto.Response.OutputStream.Write(resposta, 0, resposta.Length);
                 contexto.Response.Close();
