@@ -6,6 +6,7 @@ namespace IXTEREN.Navigation
     /// <summary>
     /// Identidade do usuário autenticado pelo cookie de JDCustomAuthentication
     /// </summary>
+    [Serializable]
     public class JDCustomIdentity : IIdentity
     {
         public JDCustomIdentity(string pNome, DateTime pExpires)

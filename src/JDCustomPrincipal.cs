@@ -3,6 +3,7 @@ using System.Security.Principal;
 
 namespace IXTEREN.Navigation
 {
+    [System.Serializable]
     public class JDCustomPrincipal : IPrincipal
     {
         private readonly ArrayList roles;
