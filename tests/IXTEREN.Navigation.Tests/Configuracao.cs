@@ -20,12 +20,21 @@ namespace IXTEREN.Navigation.Tests
             HttpUtility.HtmlDecode(string.Empty);
         }
 
+        private static readonly object trava = new object();
+
+        /// <summary>
+        /// Test classes outside the site's collection run at the same time, so the writes are
+        /// made one at a time
+        /// </summary>
         public static void Carregar()
         {
-            var appSettings = ConfigurationManager.AppSettings;
-            typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(appSettings, false);
-            appSettings["3DESKEY"] = "chave-do-site-de-exemplo";
-            appSettings["UrlMenu"] = "http://menu.appsettings/";
+            lock (trava)
+            {
+                var appSettings = ConfigurationManager.AppSettings;
+                typeof(NameObjectCollectionBase).GetProperty("IsReadOnly", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(appSettings, false);
+                appSettings["3DESKEY"] = "chave-do-site-de-exemplo";
+                appSettings["UrlMenu"] = "http://menu.appsettings/";
+            }
         }
     }
 }
