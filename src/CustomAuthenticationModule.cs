@@ -4,8 +4,9 @@
  * Expires time, it completes the request, drops the cookie from the response and redirects to the
  * exit page through JDNavegWeb.UrlJDSession. Otherwise it installs a principal on both the context
  * and the thread. A second handler, meant for the point where headers go out, decrypts the same
- * cookie, moves Expires forward by the TimeoutCookie minutes and writes the cookie back
- * re-encrypted. Both handlers skip login, logout, error, theme and script-resource paths.
+ * cookie and, unless it is past its Expires time, moves Expires forward by the TimeoutCookie
+ * minutes and writes the cookie back re-encrypted. Both handlers skip login, logout, error, theme
+ * and script-resource paths.
  */
 using System;
 using System.Web;
@@ -33,13 +34,13 @@ namespace IXTEREN.Navigation {
          
             var authCookieName = JDCustomAuthentication.CookieName;
             
-            // Matching is by lowercase substring anywhere in the path, so a path such as
-            // /reports/loginhistory.aspx is skipped as well.
-            if (request.Path.ToLower().Contains("login") || request.Path.ToLower().Contains("logout") ||
-                           request.Path.ToLower().Contains("erro.aspx") ||
-                           request.Path.ToLower().Contains("app_themes") ||
-                           request.Path.ToLower().Contains("webresource.axd") ||
-                           request.Path.ToLower().Contains("scriptresource.axd")) { return; }
+            // Matching is by lowercase substring anywhere in the file path, so a path such as
+            // /reports/loginhistory.aspx is skipped as well; path info after the file is not read.
+            if (request.FilePath.ToLower().Contains("login") || request.FilePath.ToLower().Contains("logout") ||
+                           request.FilePath.ToLower().Contains("erro.aspx") ||
+                           request.FilePath.ToLower().Contains("app_themes") ||
+                           request.FilePath.ToLower().Contains("webresource.axd") ||
+                           request.FilePath.ToLower().Contains("scriptresource.axd")) { return; }
             
             bool cancelRequest = false;
             
@@ -107,7 +108,8 @@ namespace IXTEREN.Navigation {
             var authCookie = request.Cookies[authCookieName];
             if (authCookie == null) return;
             JDCustomIdentity identity = JDCustomAuthentication.Decrypt(authCookie.Value);
-            if (identity == null) return;
+            // An expired identity is not renewed: the request was sent to the exit.
+            if (identity == null || identity.Expires < DateTime.Now) return;
             
             //## obter novo tempo timeout
             if (!string.IsNullOrEmpty(timeoutCookie)) {

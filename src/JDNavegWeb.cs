@@ -389,7 +389,7 @@ public static class JDNavegWeb
 
     public static void Entrar(string pUsu, string pUrl, string pUrlRetorno, bool pAutenticarCookie, string pMessagem)
     {
-        Entrar(pUsu, pUrl, pUrlRetorno, true, pMessagem, DateTime.Now.AddMinutes(20));
+        Entrar(pUsu, pUrl, pUrlRetorno, pAutenticarCookie, pMessagem, DateTime.Now.AddMinutes(20));
     }
 
     public static void Entrar(string pUsu, string pUrl, string pUrlRetorno, bool pAutenticarCookie, string pMessagem,

@@ -98,7 +98,10 @@ namespace IXTEREN.Navigation
       {
         if (Request.Headers.GetValues("Authorization") != null)
         {
-          String[] subs = ConverterBase64String(RetornarConteudoHeaderAutorizacao(Request.Headers.GetValues("Authorization"))).Split('\\', ':');
+          string credencial = ConverterBase64String(RetornarConteudoHeaderAutorizacao(Request.Headers.GetValues("Authorization")));
+          // Só um '\' antes do primeiro ':' separa o domínio; a senha fica inteira, com ':' ou '\'
+          int barra = credencial.IndexOf('\\');
+          String[] subs = credencial.Split(new[] { '\\', ':' }, barra >= 0 && barra < credencial.IndexOf(':') ? 3 : 2);
           if (subs.Length > 2)
           {
             this.Entrar(subs[1], subs[2]);

@@ -41,7 +41,7 @@ namespace IXTEREN.Navigation
             string auxToken = Convert.ToString(auxParam["token"]);
             LayoutToken auxLayout = new LayoutToken();
 
-            auxToken = auxToken.Replace(' ', '+');
+            auxToken = auxToken?.Replace(' ', '+');
 
             try
             {

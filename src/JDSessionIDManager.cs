@@ -45,7 +45,7 @@ namespace IXTEREN.Navigation {
         /// Static, so it is shared by every module instance in the application domain. It maps a
         /// session ID to the time that session was last checked.
         /// </summary>
-        private static ConcurrentDictionary<string, DateTime> temposConsulta;
+        private static ConcurrentDictionary<string, DateTime> temposConsulta = new ConcurrentDictionary<string, DateTime>();
         protected ConcurrentDictionary<string, DateTime> TemposConsulta {
             get {
                 if (temposConsulta == null)
@@ -223,6 +223,10 @@ namespace IXTEREN.Navigation {
             // de controle da aplicação
             if (JDNavegWeb.UtilizarMultiplasSessoes) {
                 string qs = null;
+                // Como em GetSessionID, o JDSession do referrer vale quando a URL não o traz
+                if (context.Request.UrlReferrer != null && context.Request.UrlReferrer.Query.Contains("JDSession")) {
+                    qs = System.Web.HttpUtility.ParseQueryString(context.Request.UrlReferrer.Query).Get("JDSession");
+                }
                 // Verifico se o query string JDSession contem algum valor
                 if (context.Request.QueryString["JDSession"] != null) {
                     qs = context.Request.QueryString["JDSession"];
@@ -292,14 +296,14 @@ namespace IXTEREN.Navigation {
                     
                     if (! localizouSessaoValida) {
                         // When no session cookie is still valid, the auth cookie is expired, the
-                        // session cookies are removed from the response, and the user is sent to
-                        // the menu with the referrer's JDSession if it had one.
+                        // session cookies are expired on the client, and the user is sent to the
+                        // menu with the referrer's JDSession if it had one.
                         JDCustomAuthentication.CookieExpires();
                         
                         // Vai excluir todos os cookies de controle do site que foram criados
                         foreach (var key in context.Request.Cookies.AllKeys) {
                             if (key.Contains(pConfig.CookieName)) {
-                                context.Response.Cookies.Remove(key);
+                                context.Response.Cookies.Add(new HttpCookie(key, string.Empty) { HttpOnly = true, Expires = DateTime.Now.AddDays(-1) });
                             }
                         }
                         if (context.Request.UrlReferrer != null && context.Request.UrlReferrer.Query.Contains("JDSession")) {

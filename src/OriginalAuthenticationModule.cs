@@ -3,8 +3,8 @@
  * "/", it gets the cookie from JDCustomAuthentication.GetAutCookie and decrypts it. If there is no
  * cookie, no identity or an identity past its Expires, it completes the request, removes the auth
  * cookie from the response and redirects to the exit page through JDNavegWeb.UrlJDSession. It sets
- * no principal when the check passes. Its header handler renews the cookie: it decrypts it, moves
- * Expires forward by the TimeoutCookie minutes, re-encrypts it and adds it as HttpOnly.
+ * no principal when the check passes. Its header handler renews an unexpired cookie: it decrypts
+ * it, moves Expires forward by the TimeoutCookie minutes, re-encrypts it and adds it as HttpOnly.
  */
 using System;
 using System.Web;
@@ -91,7 +91,8 @@ namespace IXTEREN.Navigation {
             var authCookie = request.Cookies[authCookieName];
             if(authCookie == null) return;
             JDCustomIdentity identity = JDCustomAuthentication.Decrypt(authCookie.Value);
-            if(identity == null) return;
+            // An expired identity is not renewed: the request was sent to the exit.
+            if(identity == null || identity.Expires < DateTime.Now) return;
 
             //## obter novo tempo timeout
             if(!string.IsNullOrEmpty(timeoutCookie)) {

@@ -33,6 +33,7 @@ namespace IXTEREN.Navigation.Tests
         [Theory]
         [InlineData("DOMINIO\\maria:senha", "maria")]
         [InlineData("jose:senha", "jose")]
+        [InlineData("jose:se:nha", "jose")]
         public void LoginPeloCabecalhoEmiteOCookieEVaiAoMenu(string pCredencial, string pUsuario)
         {
             var nav = new Navegador(sites.Url).Abrir("Login/ICLogin", Basic(pCredencial));
@@ -76,8 +77,11 @@ namespace IXTEREN.Navigation.Tests
             Assert.Equal("ana", JDCustomAuthentication.Decrypt(nav.Cookies[JDNavegWeb.CookieName]).Name);
         }
 
-        [Fact]
-        public void CookieAusenteIlegivelOuVencidoLevaASaida()
+        /// <summary>
+        /// Without a cookie, with one that does not decrypt or with an expired one, the page and
+        /// the next request both go to the exit
+        /// </summary>
+        private void LevaASaidaSemCookieValido(string pPagina)
         {
             foreach (string cookie in new[] { null, "ilegivel", JDCustomAuthentication.Encrypt(new JDCustomIdentity("ana", DateTime.Now.AddMinutes(-1))) })
             {
@@ -85,8 +89,15 @@ namespace IXTEREN.Navigation.Tests
                 if (cookie != null)
                     nav.Cookies[JDNavegWeb.CookieName] = cookie;
 
-                Assert.Equal("/Login/ICLogout.aspx", nav.Abrir("Pages/Menu/ICMenu").Local);
+                Assert.Equal("/Login/ICLogout.aspx", nav.Abrir(pPagina).Local);
+                Assert.Equal("/Login/ICLogout.aspx", nav.Abrir(pPagina).Local);
             }
+        }
+
+        [Fact]
+        public void CookieAusenteIlegivelOuVencidoLevaASaida()
+        {
+            LevaASaidaSemCookieValido("Pages/Menu/ICMenu");
         }
 
         [Fact]
@@ -104,7 +115,7 @@ namespace IXTEREN.Navigation.Tests
         [Fact]
         public void RaizExigeOCookieERenovaOValido()
         {
-            Assert.Equal("/Login/ICLogout.aspx", new Navegador(sites.Url).Abrir("").Local);
+            LevaASaidaSemCookieValido("");
 
             var nav = Entrar(sites.Url, "ana");
             nav.Cookies[JDNavegWeb.CookieName] = JDCustomAuthentication.Encrypt(new JDCustomIdentity("ana", DateTime.Now.AddMinutes(2)));

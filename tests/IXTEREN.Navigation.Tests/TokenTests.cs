@@ -109,6 +109,21 @@ namespace IXTEREN.Navigation.Tests
         }
 
         [Fact]
+        public void EntrarSoEmiteOCookieEGuardaORetornoQuandoPedido()
+        {
+            var contexto = Contexto.Novo("http://site/Login/ICLogin");
+
+            JDNavegWeb.Entrar("ana", "", JDNavegWeb.UrlMenu, false, "");
+            Assert.DoesNotContain(JDNavegWeb.CookieName, contexto.Response.Cookies.AllKeys);
+            Assert.Null(contexto.Session["MPFILATELA.LISTATELA"]);
+            Assert.NotNull(contexto.Session["AppWeb.Usuario_DataHoraLogin"]);
+
+            JDNavegWeb.Entrar("ana", "", JDNavegWeb.UrlMenu, true, "");
+            Assert.Equal("ana", JDCustomAuthentication.Decrypt(contexto.Response.Cookies[JDNavegWeb.CookieName].Value).Name);
+            Assert.Equal(new[] { JDNavegWeb.UrlMenu }, ((System.Collections.ArrayList)contexto.Session["MPFILATELA.LISTATELA"]).ToArray());
+        }
+
+        [Fact]
         public void RedirecionarSiteExternoLevaASessaoNoCookieEVoltaAUrlAnterior()
         {
             var contexto = Contexto.Novo("http://site/Pages/Menu/ICMenu");
