@@ -76,7 +76,6 @@ namespace IXTEREN.Navigation
             }
         }
 
-        bool showcaption = true;
         /// <summary>
         /// define se vai  haver aparecer o título do componente ou não
         /// </summary>
@@ -85,12 +84,15 @@ namespace IXTEREN.Navigation
         {
             get
             {
-                return showcaption;
+                if (ViewState["ShowCaption"] == null)
+                    return true;
+                else
+                    return (bool)ViewState["ShowCaption"];
             }
             set
             {
                 EnsureChildControls();
-                showcaption = value;
+                ViewState["ShowCaption"] = value;
             }
         }
 
@@ -272,17 +274,17 @@ namespace IXTEREN.Navigation
 
             writer.RenderBeginTag(HtmlTextWriterTag.Td);
             edit1.RenderControl(writer);
+            writer.RenderEndTag();
 
             writer.AddAttribute(HtmlTextWriterAttribute.Width, "5px");
             writer.AddAttribute(HtmlTextWriterAttribute.Align, "Center");
             writer.RenderBeginTag(HtmlTextWriterTag.Td);
             writer.Write("&nbsp;a&nbsp;");
+            writer.RenderEndTag();
 
             writer.RenderBeginTag(HtmlTextWriterTag.Td);
             edit2.RenderControl(writer);
 
-            writer.RenderEndTag();
-            writer.RenderEndTag();
             writer.RenderEndTag();
             writer.RenderEndTag();
             writer.RenderEndTag();

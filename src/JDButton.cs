@@ -16,6 +16,7 @@ namespace IXTEREN.Navigation {
     [AspNetHostingPermission(SecurityAction.InheritanceDemand, Level = AspNetHostingPermissionLevel.Minimal)]
     public class JDButton: Button {
         protected override void OnPreRender(EventArgs e) {
+            base.OnPreRender(e);
             this.Page.ClientScript.RegisterStartupScript(this.GetType(), "IniAjax", "RegistrarAjaxPostBack();", true);
         }
 

@@ -3,7 +3,8 @@
  * button, plus a required-field validator. CreateChildControls builds the four children. Most
  * property setters call EnsureChildControls first so the children exist, then push their values
  * into them. MarcarVisivelLabels picks which caption child is visible from ShowCaption,
- * CaptionAsLink and NavigateUrl; the setters call it, and it runs again when attributes render.
+ * CaptionAsLink and NavigateUrl, which are kept in ViewState; the setters call it, and it runs again
+ * when attributes render.
  * The validator starts disabled until Obrigatorio turns it on, and its message is rebuilt from
  * MensagemObrigatoria and the caption.
  */
@@ -25,14 +26,8 @@ namespace IXTEREN.Navigation {
         internal Label lb;
         internal HyperLink lk;
 
-        private bool showcaption = true;
         private bool obrigatorio;
         private string mensagemobrigatoria;
-        /// <summary>
-        /// Starts as "" rather than null, because MarcarVisivelLabels compares it with "".
-        /// </summary>
-        private string navigateurl = "";
-        private bool captionaslink;
 
         [DefaultValue(false)]
         [Description("Indica se o preenchimento do campo será obrigatório")]
@@ -65,7 +60,7 @@ namespace IXTEREN.Navigation {
         [DefaultValue("")]
         public string Caption {
             get {
-                // Reads the label directly, so the children must already exist.
+                EnsureChildControls();
                 return lb.Text;
             }
             set {
@@ -90,10 +85,15 @@ namespace IXTEREN.Navigation {
 
         [DefaultValue(true)]
         public bool ShowCaption {
-            get { return showcaption; }
+            get {
+                if (ViewState["ShowCaption"] == null)
+                    return true;
+                else
+                    return (bool)ViewState["ShowCaption"];
+            }
             set {
                 EnsureChildControls();
-                showcaption = value;
+                ViewState["ShowCaption"] = value;
                 MarcarVisivelLabels();
             }
         }
@@ -101,10 +101,10 @@ namespace IXTEREN.Navigation {
         [Category("Link")]
         [DefaultValue(false)]
         public bool CaptionAsLink {
-            get { return captionaslink; }
+            get { return Convert.ToBoolean(ViewState["CaptionAsLink"]); }
             set {
                 EnsureChildControls();
-                captionaslink = value;
+                ViewState["CaptionAsLink"] = value;
                 MarcarVisivelLabels();
             }
         }
@@ -116,11 +116,16 @@ namespace IXTEREN.Navigation {
         [Bindable(true)]
         [Description("Indica que o caption será substituido por um link")]
         public string NavigateUrl {
-            get { return navigateurl; }
+            get {
+                if (ViewState["NavigateUrl"] == null)
+                    return "";
+                else
+                    return (string)ViewState["NavigateUrl"];
+            }
             set {
                 EnsureChildControls();
-                navigateurl = value;
-                lk.NavigateUrl = navigateurl;
+                ViewState["NavigateUrl"] = value;
+                lk.NavigateUrl = NavigateUrl;
                 MarcarVisivelLabels();
             }
         }
@@ -130,7 +135,7 @@ namespace IXTEREN.Navigation {
         [TypeConverter(typeof(TargetConverter))]
         public string Target {
             get {
-                // Like Caption, the getter reads the child without ensuring it exists.
+                EnsureChildControls();
                 return lk.Target;
             }
             set {
@@ -142,16 +147,15 @@ namespace IXTEREN.Navigation {
         internal void MarcarVisivelLabels() {
             // Result: with ShowCaption off nothing shows; not a link shows the label; a link with
             // a URL shows the hyperlink; a link without a URL shows the link button.
-            lb.Visible = showcaption && !captionaslink;
-            lk.Visible = showcaption && captionaslink && navigateurl != "";
-            lbb.Visible = showcaption && captionaslink && navigateurl == "";
+            lb.Visible = ShowCaption && !CaptionAsLink;
+            lk.Visible = ShowCaption && CaptionAsLink && !string.IsNullOrEmpty(NavigateUrl);
+            lbb.Visible = ShowCaption && CaptionAsLink && string.IsNullOrEmpty(NavigateUrl);
         }
 
         [Description("Habilita a validação do componente via JavaScript")]
         [DefaultValue(true)]
         public virtual bool HabilitarValidacaoCliente {
-            // Reads the validator directly, so the children must already exist.
-            get { return rq.EnableClientScript; }
+            get { EnsureChildControls(); return rq.EnableClientScript; }
             set {
                 EnsureChildControls();
                 rq.EnableClientScript = value;

@@ -14,6 +14,7 @@ namespace IXTEREN.Navigation
     {
         protected override void OnPreRender(EventArgs e)
         {
+            base.OnPreRender(e);
             // Registration is keyed by this type and "IniAjax", so many buttons on a page still
             // add the startup call only once.
             this.Page.ClientScript.RegisterStartupScript(this.GetType(), "IniAjax", "RegistrarAjaxPostBack();", true);

@@ -191,8 +191,6 @@ namespace IXTEREN.Navigation
 		/// </remarks>
 		protected override bool LoadPostData(string postDataKey, NameValueCollection postCollection)
 		{
-			bool resultado = base.LoadPostData(postDataKey, postCollection);
-			int selectedIndex = base.SelectedIndex;
 			string valores = Convert.ToString(postCollection["__" + base.ClientID]);
 			base.Items.Clear();
 			if (!(valores == string.Empty))
@@ -220,13 +218,11 @@ namespace IXTEREN.Navigation
 						continue;
 					}
 					ListItem listItem = new ListItem(partes[1], partes[0]);
-					if (i == selectedIndex)
-					{
-						listItem.Selected = true;
-					}
 					base.Items.Add(listItem);
 				}
 			}
+			// A seleção postada se aplica à lista já refeita, pelo valor de cada item
+			bool resultado = base.LoadPostData(postDataKey, postCollection);
 			return resultado;
 		}
 

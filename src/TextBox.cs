@@ -130,6 +130,7 @@ namespace IXTEREN.Navigation {
         [Description("Habilita a validação do componente via JavaScript")]
         public override bool HabilitarValidacaoCliente {
             get {
+                EnsureChildControls();
                 return rq.EnableClientScript;
             }
             set {
@@ -487,7 +488,10 @@ namespace IXTEREN.Navigation {
             if (rq.Enabled)
                 rq.Validate();
 
-            return Range.IsValid & rq.IsValid;
+            if (RegExp.Enabled)
+                RegExp.Validate();
+
+            return Range.IsValid & rq.IsValid & RegExp.IsValid;
         }
 
         protected override void OnPreRender(EventArgs e) {

@@ -118,7 +118,9 @@ namespace IXTEREN.Navigation
             System.Net.WebResponse resp = req.GetResponse();
             if (resp == null) 
                 return null;
-            return new System.IO.StreamReader(resp.GetResponseStream()).ReadToEnd().Trim();
+            using (resp)
+            using (var leitor = new System.IO.StreamReader(resp.GetResponseStream()))
+                return leitor.ReadToEnd().Trim();
         }
 
         public static void addListaSimNao(DropDownList pDropDownl)
@@ -396,7 +398,7 @@ namespace IXTEREN.Navigation
 
                     string vNomeControle = (!pUsarUniqueID ? pControle.ID : pControle.UniqueID);
 
-                    if (pControle.GetType().Namespace == "JDAjaxWebControls")
+                    if (pControle is JDTextBox || pControle is JDComboBox)
                     {
                         dt.Columns.Add(vNomeControle,
                             ConvDataType.TypeEditAjaxToTypeSistem(tipoEdit));
@@ -492,8 +494,8 @@ namespace IXTEREN.Navigation
         {
             auxNrRandom = GerarIdentificadorAleatorio();
             pPagina.Session["GERAL.download" + auxNrRandom] = pBytes;
-            pPagina.Session["Geral.Extensao"] = pExtensao;
-            pPagina.Session["Geral.NomeArq"] = pNomeArq;
+            pPagina.Session["Geral.Extensao" + auxNrRandom] = pExtensao;
+            pPagina.Session["Geral.NomeArq" + auxNrRandom] = pNomeArq;
         }
 
         private static string GerarIdentificadorAleatorio()
@@ -560,20 +562,23 @@ namespace IXTEREN.Navigation
 
         public static void AbrirArquivoPagDownload(System.Web.UI.Page pPagina, bool pInline)
         {
-            string auxChave = "GERAL.download" + pPagina.Request.Params["id"];
+            string auxId = pPagina.Request.Params["id"];
+            string auxChave = "GERAL.download" + auxId;
             if (pPagina.Session[auxChave] != null)
             {
                 try
                 {
                     byte[] vData = (byte[])pPagina.Session[auxChave];
-                    string vNomeArq = Convert.ToString(pPagina.Session["Geral.NomeArq"]);
+                    string vNomeArq = Convert.ToString(pPagina.Session["Geral.NomeArq" + auxId]);
                     if (string.IsNullOrEmpty(vNomeArq))
-                        vNomeArq = "arquivo" + Convert.ToString(pPagina.Session["Geral.Extensao"]);
+                        vNomeArq = "arquivo" + Convert.ToString(pPagina.Session["Geral.Extensao" + auxId]);
                     WebUtil.AbrirArquivo(pPagina, vData, vNomeArq, pInline);
                 }
                 finally
                 {
                     pPagina.Session.Remove(auxChave);
+                    pPagina.Session.Remove("Geral.NomeArq" + auxId);
+                    pPagina.Session.Remove("Geral.Extensao" + auxId);
                 }
             }
             else

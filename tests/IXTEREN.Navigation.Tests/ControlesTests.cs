@@ -3,6 +3,8 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Data;
 using System.Globalization;
+using System.IO;
+using System.Reflection;
 using System.Security.Principal;
 using System.Threading;
 using System.Web;
@@ -69,6 +71,79 @@ namespace IXTEREN.Navigation.Tests
 
             var data = new TextBox { Tipo = DataType.Data, Text = "25/12/2024 10:30" };
             Assert.Equal("2024-12-25", data.TextISO8601);
+        }
+
+        [Fact]
+        public void TextBoxRecusaOTextoForaDaExpressaoELeCaptionTargetEValidacaoClienteAntesDosFilhos()
+        {
+            var email = new TextBox { Tipo = DataType.Email, Text = "ana" };
+            Assert.False(email.IsValid());
+            email.Text = "ana@exemplo.com";
+            Assert.True(email.IsValid());
+
+            Assert.Equal(string.Empty, new TextBox().Caption);
+            Assert.Equal(string.Empty, new TextBox().Target);
+            Assert.True(new TextBox().HabilitarValidacaoCliente);
+            Assert.True(new ComboBox().HabilitarValidacaoCliente);
+        }
+
+        private static object Chamar(Control pControle, string pMetodo, params object[] pArgumentos)
+        {
+            return typeof(Control).GetMethod(pMetodo, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(pControle, pArgumentos);
+        }
+
+        /// <summary>
+        /// Changes a TextBox on the first request, once its view state is tracked, and renders the
+        /// TextBox that a postback builds from that view state
+        /// </summary>
+        private static string DepoisDoPostBack(Action<TextBox> pPrimeiroPedido)
+        {
+            var primeiro = new TextBox { Caption = "Data" };
+            Chamar(primeiro, "TrackViewState");
+            pPrimeiroPedido(primeiro);
+
+            var postBack = new TextBox { Caption = "Data" };
+            Chamar(postBack, "LoadViewState", Chamar(primeiro, "SaveViewState"));
+            var html = new StringWriter();
+            postBack.RenderControl(new HtmlTextWriter(html));
+            return html.ToString();
+        }
+
+        [Fact]
+        public void CaptionEscolhidaNoPrimeiroPedidoVoltaNoPostBack()
+        {
+            Assert.DoesNotContain("Data", DepoisDoPostBack(c => c.ShowCaption = false));
+            Assert.Matches("<a[^>]*>Data</a>", DepoisDoPostBack(c => { c.CaptionAsLink = true; c.NavigateUrl = "http://exemplo/"; }));
+        }
+
+        [Fact]
+        public void JDButtonEJDLinkButtonDisparamOPreRender()
+        {
+            var pagina = new Page();
+            int disparos = 0;
+            foreach (WebControl botao in new WebControl[] { new JDButton { ID = "B" }, new JDLinkButton { ID = "L" } })
+            {
+                pagina.Controls.Add(botao);
+                botao.PreRender += (s, e) => disparos++;
+                Chamar(botao, "OnPreRender", EventArgs.Empty);
+            }
+            Assert.Equal(2, disparos);
+        }
+
+        [Fact]
+        public void PaginaVariavelTipaAColunaDoControleAjaxPeloTipoDele()
+        {
+            var pagina = new Page();
+            var tela = new Panel();
+            pagina.Controls.Add(tela);
+            tela.Controls.Add(new IXTERENControles.JDTextBox { ID = "Nascimento", Tipo = IXTERENControles.DataType.Data, Text = "31/01/2000" });
+            tela.Controls.Add(new TextBox { ID = "Nome", Text = "Ana" });
+
+            DataTable dt = WebUtil.getDataSetPaginaVariavel(pagina).Tables[0];
+
+            Assert.Equal(typeof(DateTime), dt.Columns["Nascimento"].DataType);
+            Assert.Equal(new DateTime(2000, 1, 31), dt.Rows[0]["Nascimento"]);
+            Assert.Equal("Ana", dt.Rows[0]["Nome"]);
         }
 
         [Fact]

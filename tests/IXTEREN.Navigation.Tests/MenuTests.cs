@@ -23,9 +23,14 @@ namespace IXTEREN.Navigation.Tests
             return LoginTests.Entrar(sites.Url, "ana").Abrir("Pages/Menu/ICMenu");
         }
 
+        private static string Lista(Navegador pNav, string pLista)
+        {
+            return Regex.Match(pNav.Html, "<select[^>]*id=\"ctl00_Conteudo_Rotinas_" + pLista + "\".*?</select>", RegexOptions.Singleline).Value;
+        }
+
         private static string[] Opcoes(Navegador pNav, string pLista)
         {
-            string lista = Regex.Match(pNav.Html, "<select[^>]*id=\"ctl00_Conteudo_Rotinas_" + pLista + "\".*?</select>", RegexOptions.Singleline).Value;
+            string lista = Lista(pNav, pLista);
             return Regex.Matches(lista, "<option[^>]*>([^<]*)</option>").Cast<Match>().Select(m => HttpUtility.HtmlDecode(m.Groups[1].Value)).ToArray();
         }
 
@@ -41,11 +46,13 @@ namespace IXTEREN.Navigation.Tests
                 Campos + "Data$CAMPO=05/03/2024", Campos + "Valor$CAMPO=12,5", Campos + "Situacao$CAMPO=2",
                 Campos + "Quantidade$edit1$CAMPO=3", Campos + "Quantidade$edit2$CAMPO=9",
                 "__ctl00_Conteudo_Rotinas_LsOrigem=1\\1 - Cadastro\r\n3\\3 - Relatório",
-                "__ctl00_Conteudo_Rotinas_lsDestino=3\\3 - Relatório\r\n2\\2 - Consulta");
+                "__ctl00_Conteudo_Rotinas_lsDestino=3\\3 - Relatório\r\n2\\2 - Consulta", Campos + "Rotinas$lsDestino=2");
 
             Assert.Equal("Data=05/03/2024 00:00:00; Valor=12,5; Situacao=2; QuantidadeINI=3; QuantidadeFIM=9; Destino=3; Destino=2; ", Lido(nav));
             Assert.Equal(new[] { "1 - Cadastro" }, Opcoes(nav, "LsOrigem"));
             Assert.Equal(new[] { "3 - Relatório", "2 - Consulta" }, Opcoes(nav, "lsDestino"));
+            Assert.Contains("<option selected=\"selected\" value=\"2\">", Lista(nav, "lsDestino"));
+            Assert.DoesNotContain("selected=\"selected\" value=\"3\"", Lista(nav, "lsDestino"));
 
             nav.PostBack(Campos + "BtnConfirmar", Campos + "Data$CAMPO=05/03/2024", Campos + "Valor$CAMPO=");
             Assert.Contains("Valor=;", Lido(nav));
