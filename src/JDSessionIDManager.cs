@@ -18,6 +18,7 @@ using System.Web.SessionState;
 using System.Web.Configuration;
 using System.Web.UI;
 using System.Security.Permissions;
+using System.Threading;
 
 namespace IXTEREN.Navigation {
     /// <summary>
@@ -45,11 +46,11 @@ namespace IXTEREN.Navigation {
         /// Static, so it is shared by every module instance in the application domain. It maps a
         /// session ID to the time that session was last checked.
         /// </summary>
-        private static ConcurrentDictionary<string, DateTime> temposConsulta = new ConcurrentDictionary<string, DateTime>();
+        private static ConcurrentDictionary<string, DateTime> temposConsulta;
         protected ConcurrentDictionary<string, DateTime> TemposConsulta {
             get {
-                if (temposConsulta == null)
-                    temposConsulta = new ConcurrentDictionary<string, DateTime>();
+                // Requests at application start may race here; only one dictionary is ever kept.
+                LazyInitializer.EnsureInitialized(ref temposConsulta);
                 
                 return temposConsulta;
             }
