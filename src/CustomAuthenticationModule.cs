@@ -55,9 +55,9 @@ namespace IXTEREN.Navigation {
                         if (identity.Expires < DateTime.Now)
                             cancelRequest = true;
                         else {
-                            System.Collections.ArrayList rols = new System.Collections.ArrayList();
+                            System.Collections.ArrayList roles = new System.Collections.ArrayList();
                             // The principal is built with an empty ArrayList of roles.
-                            JDCustomPrincipal principal = new JDCustomPrincipal(identity, rols);
+                            JDCustomPrincipal principal = new JDCustomPrincipal(identity, roles);
                             //## colocando principal como usuario
                             app.Context.User = principal;
                             // Setting both the context user and the thread principal means code

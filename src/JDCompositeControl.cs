@@ -169,12 +169,12 @@ namespace IXTEREN.Navigation {
         /// <summary>
         /// Static key under which BtnLink handlers are stored in the Events list.
         /// </summary>
-        private static readonly object EventLinkBnt = new object();
+        private static readonly object EventBtnLink = new object();
 
         [Category("Action")]
         public event EventHandler BtnLink {
-            add { Events.AddHandler(EventLinkBnt, value); }
-            remove { Events.RemoveHandler(EventLinkBnt, value); }
+            add { Events.AddHandler(EventBtnLink, value); }
+            remove { Events.RemoveHandler(EventBtnLink, value); }
         }
         #endregion
         #region Métodos Virtuais
@@ -190,7 +190,7 @@ namespace IXTEREN.Navigation {
 
 
         protected virtual void OnBtnLink(EventArgs e) {
-            var handler = (EventHandler)Events[EventLinkBnt];
+            var handler = (EventHandler)Events[EventBtnLink];
             // Returns when no handler is attached to BtnLink.
             if (handler == null) return;
             handler(this, e);

@@ -313,9 +313,9 @@ public static class JDNavegWeb
 
         try
         {
-            Page p = (Page)HttpContext.Current.Handler;
-            if (p.MasterPageFile.IndexOf("masterpagepop.master", StringComparison.OrdinalIgnoreCase) > -1 ||
-                p.ClientQueryString.IndexOf("listacamposobr", StringComparison.OrdinalIgnoreCase) > -1)
+            Page pagina = (Page)HttpContext.Current.Handler;
+            if (pagina.MasterPageFile.IndexOf("masterpagepop.master", StringComparison.OrdinalIgnoreCase) > -1 ||
+                pagina.ClientQueryString.IndexOf("listacamposobr", StringComparison.OrdinalIgnoreCase) > -1)
             {
                 string script =
                     @"try{
@@ -326,7 +326,7 @@ public static class JDNavegWeb
                                               }catch(e){
                                                 //erro
                                               }";
-                ScriptManager.RegisterStartupScript(p, p.GetType(), "FpopLogin", script, true);
+                ScriptManager.RegisterStartupScript(pagina, pagina.GetType(), "FpopLogin", script, true);
             }
             else
             {

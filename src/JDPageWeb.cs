@@ -463,10 +463,10 @@ namespace IXTEREN.Navigation
     private void ValidarSessaoUsuario()
     {
       string menu = string.Empty;
-      String[] v = HttpContext.Current.Request.Path.Split('/');
-      if (v.Length >= 3)
+      String[] partes = HttpContext.Current.Request.Path.Split('/');
+      if (partes.Length >= 3)
       {
-        menu = v[v.Length - 2];
+        menu = partes[partes.Length - 2];
       }
     }
 

@@ -46,10 +46,10 @@ namespace IXTEREN.Navigation
     private string ConverterBase64String(string dado)
     {
       System.Text.Decoder decoder = new UTF8Encoding().GetDecoder();
-      byte[] toBytes = Convert.FromBase64String(dado);
-      char[] toBytes_in_char = new char[decoder.GetCharCount(toBytes, 0, toBytes.Length)];
-      decoder.GetChars(toBytes, 0, toBytes.Length, toBytes_in_char, 0);
-      return new string(toBytes_in_char);
+      byte[] bytes = Convert.FromBase64String(dado);
+      char[] caracteres = new char[decoder.GetCharCount(bytes, 0, bytes.Length)];
+      decoder.GetChars(bytes, 0, bytes.Length, caracteres, 0);
+      return new string(caracteres);
     }
 
     public override void MontarAmbienteInicial()
@@ -63,13 +63,11 @@ namespace IXTEREN.Navigation
 
     private string RetornarConteudoHeaderAutorizacao(string[] pHeader)
     {
-      string[] str;
+      string[] partes = pHeader[0].Split(' ');
 
-      str = pHeader[0].Split(' ');
-
-      if (str.Length > 1)
+      if (partes.Length > 1)
       {
-        return str[1];
+        return partes[1];
       }
 
       return string.Empty;

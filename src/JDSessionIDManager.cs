@@ -5,7 +5,7 @@
  * acquired, it also signs the user out when the per-session timer fires. As ISessionIDManager it
  * issues GUID IDs and stores each one in a cookie named JDSession value, underscore and the
  * configured cookie name. That cookie holds the ID and an expiry time that GetSessionID renews on
- * each read. Initialize must load pConfig before the cookie methods run. When
+ * each read. Initialize must load config before the cookie methods run. When
  * JDNavegWeb.UtilizarMultiplasSessoes is off, a single plain cookie holds the ID.
  */
 using System;
@@ -39,7 +39,7 @@ namespace IXTEREN.Navigation {
         /// </summary>
         private bool consultar;
         private HttpApplication httpApp;
-        private SessionStateSection pConfig;
+        private SessionStateSection config;
 
 
         /// <summary>
@@ -187,8 +187,8 @@ namespace IXTEREN.Navigation {
         /// </summary>
         protected void InitializeModule() {
             // The sessionState section is read once per instance; later calls return at once.
-            if (this.pConfig != null) return;
-            this.pConfig = (SessionStateSection)WebConfigurationManager.OpenWebConfiguration(HostingEnvironment.ApplicationVirtualPath).GetSection("system.web/sessionState"); 
+            if (this.config != null) return;
+            this.config = (SessionStateSection)WebConfigurationManager.OpenWebConfiguration(HostingEnvironment.ApplicationVirtualPath).GetSection("system.web/sessionState"); 
         }
 
         public bool InitializeRequest(HttpContext context, bool suppressAutoDetectRedirect, out bool supportSessionIDReissue) {
@@ -237,12 +237,12 @@ namespace IXTEREN.Navigation {
                 // Example: with JDSession=abc and configured name S the cookie is abc_S; without
                 // JDSession it is S. In both cases it uses the time and value subkeys, path "/"
                 // and HttpOnly.
-                var cookie = new HttpCookie(qs != null ? qs + "_" + pConfig.CookieName : pConfig.CookieName);
+                var cookie = new HttpCookie(qs != null ? qs + "_" + config.CookieName : config.CookieName);
                 cookie.Path = "/";
                 cookie.HttpOnly = true;
                 // The expiry is now plus the configured timeout, written with DateTime.ToString.
                 // GetSessionID reads it back with DateTime.TryParse.
-                cookie["time"] = DateTime.Now.Add(pConfig.Timeout).ToString();
+                cookie["time"] = DateTime.Now.Add(config.Timeout).ToString();
                 cookie["value"] = id;
 
                 context.Response.Cookies.Add(cookie);
@@ -250,7 +250,7 @@ namespace IXTEREN.Navigation {
             } else {
                 // When only one session is used, the cookie value is just the ID, with no subkeys
                 // and no expiry time.
-                var cookie = new HttpCookie(pConfig.CookieName, id);
+                var cookie = new HttpCookie(config.CookieName, id);
                 context.Response.Cookies.Add(cookie);
                 cookieAdded = true;
             }
@@ -283,7 +283,7 @@ namespace IXTEREN.Navigation {
                     foreach (var key in context.Request.Cookies.AllKeys) {
                         // Contains matches both the plain name and every per-window name that ends
                         // with it.
-                        if (key.Contains(pConfig.CookieName)) {
+                        if (key.Contains(config.CookieName)) {
                             DateTime timeSession = DateTime.MinValue;
                             // A missing or unparsable time stays DateTime.MinValue and so counts
                             // as expired.
@@ -303,7 +303,7 @@ namespace IXTEREN.Navigation {
                         
                         // Vai excluir todos os cookies de controle do site que foram criados
                         foreach (var key in context.Request.Cookies.AllKeys) {
-                            if (key.Contains(pConfig.CookieName)) {
+                            if (key.Contains(config.CookieName)) {
                                 context.Response.Cookies.Add(new HttpCookie(key, string.Empty) { HttpOnly = true, Expires = DateTime.Now.AddDays(-1) });
                             }
                         }
@@ -333,13 +333,13 @@ namespace IXTEREN.Navigation {
                 // Verifica se o Request possui cookies
                 if (context.Request.Cookies.Count > 0) {
                     // Verifico se o cookie é o mesmo que o atual
-                    HttpCookie cookie = context.Request.Cookies.Get(qs != null ? qs + "_" + pConfig.CookieName : pConfig.CookieName);
+                    HttpCookie cookie = context.Request.Cookies.Get(qs != null ? qs + "_" + config.CookieName : config.CookieName);
                     // Example: with JDSession=abc, cookie abc_S is read, its time is moved to now
                     // plus the timeout and sent back with SetCookie, and its value subkey,
                     // URL-decoded, becomes the ID.
                     if (cookie != null) {
                         // atualizo o tempo de expiração do cookie
-                        cookie["time"] = DateTime.Now.Add(pConfig.Timeout).ToString();
+                        cookie["time"] = DateTime.Now.Add(config.Timeout).ToString();
                         context.Response.SetCookie(cookie);
 
                         id = System.Web.HttpUtility.UrlDecode(cookie["value"]);
@@ -347,7 +347,7 @@ namespace IXTEREN.Navigation {
                 }
             } else {
                 if (context.Request.Cookies.Count > 0) {
-                    var cookie = context.Request.Cookies.Get(pConfig.CookieName);
+                    var cookie = context.Request.Cookies.Get(config.CookieName);
                     if (cookie != null) {
                         // When only one session is used, the ID is read directly from the plain
                         // cookie value.
@@ -383,12 +383,12 @@ namespace IXTEREN.Navigation {
 
                 // With no request cookies there is nothing to remove.
                 if (context.Request.Cookies.Count <= 0) return;
-                var cookieName = qs != null ? qs + "_" + pConfig.CookieName : pConfig.CookieName;
+                var cookieName = qs != null ? qs + "_" + config.CookieName : config.CookieName;
                 // Only the response collection is changed.
                 context.Response.Cookies.Remove(cookieName);
             } else {
                 if (context.Request.Cookies.Count <= 0) return;
-                context.Response.Cookies.Remove(pConfig.CookieName);
+                context.Response.Cookies.Remove(config.CookieName);
             }
         }
         #endregion

@@ -33,16 +33,16 @@ namespace IXTEREN.Navigation {
 
             // Example: "FIN_PAG_INC" gives FIN, PAG and INC; "FIN" gives FIN and two empty
             // strings. Any parts beyond the third are ignored.
-            var arquivos = pKey.Split('_');
+            var partes = pKey.Split('_');
 
-            if (arquivos.Length > 0)
-                pSistema = arquivos[0];
+            if (partes.Length > 0)
+                pSistema = partes[0];
 
-            if (arquivos.Length > 1)
-                pRotina = arquivos[1];
+            if (partes.Length > 1)
+                pRotina = partes[1];
 
-            if (arquivos.Length > 2)
-                pAcao = arquivos[2];
+            if (partes.Length > 2)
+                pAcao = partes[2];
 
             if (HttpContext.Current == null || HttpContext.Current.Session == null ||
                 HttpContext.Current.Session["AppWeb.SistemaAtual"] == null ||

@@ -177,16 +177,15 @@ namespace IXTEREN.Navigation {
             }
             set {
                 EnsureChildControls();
-                DataType OldType = value;
                 ViewState["tipo"] = value;
-                Range.Enabled = OldType == DataType.Float || OldType == DataType.Integer || OldType == DataType.Data || OldType == DataType.Taxa;
+                Range.Enabled = value == DataType.Float || value == DataType.Integer || value == DataType.Data || value == DataType.Taxa;
 
-                if (OldType == DataType.Email)
+                if (value == DataType.Email)
                     RegExpStr = @"\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*";
 
                 RegExp.Enabled = !string.IsNullOrEmpty(RegExpStr);
 
-                switch (OldType) {
+                switch (value) {
                     case DataType.Float:
                         Range.Type = ValidationDataType.Double;
                         Range.MaximumValue = "999999999999";
@@ -326,12 +325,12 @@ namespace IXTEREN.Navigation {
         }
 
         protected void OnTextChanged(EventArgs e) {
-            EventHandler TempHandler = (EventHandler)Events[EventTextChanged];
+            EventHandler handler = (EventHandler)Events[EventTextChanged];
 
-            if (TempHandler == null)
+            if (handler == null)
                 return;
 
-            TempHandler(this, e);
+            handler(this, e);
         }
 
         private void edit_TextChanged(object sender, EventArgs e) {
