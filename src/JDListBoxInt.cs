@@ -222,8 +222,7 @@ namespace IXTEREN.Navigation
 				}
 			}
 			// A seleção postada se aplica à lista já refeita, pelo valor de cada item
-			bool resultado = base.LoadPostData(postDataKey, postCollection);
-			return resultado;
+			return base.LoadPostData(postDataKey, postCollection);
 		}
 
 		#endregion

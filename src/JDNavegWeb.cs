@@ -567,7 +567,7 @@ public static class JDNavegWeb
     {
         string portaRemota = null;
         if (HttpContext.Current != null && HttpContext.Current.Request.ServerVariables["REMOTE_PORT"] != null)
-            portaRemota = HttpContext.Current.Request.ServerVariables["REMOTE_PORT"].ToString();
+            portaRemota = HttpContext.Current.Request.ServerVariables["REMOTE_PORT"];
 
         GravaAuditoria(pTiposDeMensagensLog, pTiposDeAcoesLog, pMensagem, pUrlPage, pRotina, pVersao, pUsuario, pSession,
             pIP, portaRemota);

@@ -105,15 +105,12 @@ namespace IXTEREN.Navigation
 
     private void ControlarSessao()
     {
-      HttpContext context;
-      StringBuilder sb;
-
       if (!JDNavegWeb.UtilizarMultiplasSessoes)
       {
         if (Session["FECHAR_PAGINA"] != null)
         {
           Session.Remove("FECHAR_PAGINA");
-          sb = new StringBuilder();
+          StringBuilder sb = new StringBuilder();
           sb.AppendLine("alert('Ação não permitida!\\nO usuário já está autenticado em outra sessão.\\nEssa janela será fechada.');");
           sb.AppendLine("var oMe = window.self;");
           sb.AppendLine("oMe.opener = window.self;");
@@ -122,7 +119,7 @@ namespace IXTEREN.Navigation
           return;
         }
 
-        context = HttpContext.Current;
+        HttpContext context = HttpContext.Current;
 
         if (!context.Request.Url.ToString().ToLower().Contains("/lib/")
             && !HabilitarAberturaTelaUrlDireto)
@@ -353,7 +350,7 @@ namespace IXTEREN.Navigation
       }
       else if (controle is System.Web.UI.WebControls.RadioButton)
       {
-        ((System.Web.UI.WebControls.RadioButton)controle).Checked = valor == "S" ? true : false;
+        ((System.Web.UI.WebControls.RadioButton)controle).Checked = valor == "S";
       }
       else if (controle is System.Web.UI.WebControls.RadioButtonList)
       {
@@ -361,7 +358,7 @@ namespace IXTEREN.Navigation
       }
       else if (controle is System.Web.UI.WebControls.CheckBox)
       {
-        ((System.Web.UI.WebControls.CheckBox)controle).Checked = valor == "S" ? true : false;
+        ((System.Web.UI.WebControls.CheckBox)controle).Checked = valor == "S";
       }
       else if (controle is System.Web.UI.WebControls.DropDownList)
       {
@@ -479,9 +476,9 @@ namespace IXTEREN.Navigation
         return;
       }
 
-      foreach (Object controleHeader in pPagina.Header.Controls)
+      foreach (Control controleHeader in pPagina.Header.Controls)
       {
-        if (((Control)controleHeader).ID == "jd-combined")
+        if (controleHeader.ID == "jd-combined")
         {
           cssAdicionado = true;
         }

@@ -83,7 +83,7 @@ namespace IXTEREN.Navigation
       bool _Autenticar = true;
       if (Request.QueryString["Autenticar"] != null)
       {
-        _Autenticar = Request.QueryString["Autenticar"].ToString().ToUpper() == "S" ? true : false;
+        _Autenticar = Request.QueryString["Autenticar"].ToUpper() == "S";
       }
 
       if (!_Autenticar)
