@@ -161,9 +161,7 @@ namespace IXTEREN.Navigation
 
     private string MensagemPosLogin(string pNomeUsu, string pExe)
     {
-      string _Msg = string.Empty;
-
-      return _Msg;
+      return string.Empty;
     }
   }
 }
